@@ -57,6 +57,7 @@ namespace Q2Browser {
             CurrentGame = (GameType) Games[((MenuItem) sender).Index];
             Text = "Q2Browser - " + CurrentGame.Name;
             lvServers.ContextMenu = CurrentGame.ContextMenu;
+            lvServers.ListViewItemSorter = null;
             lvServers.Clear();
             foreach (StatusFormat column in CurrentGame.Columns) {
                 lvServers.Columns.Add(column.ColumnTitle, (int) (column.ColumnWidthPercent * lvServers.Width));
