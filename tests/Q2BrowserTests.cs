@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Q2Browser;
 using Xunit;
 
-// The four jobs, with stubs/Q2Servers on 27900.
+// Start, browse, sort and launch, with stubs/Q2Servers on 27900.
 public class Q2BrowserTests {
     const string ServerA = "a m3 2/8 127.0.0.1:27901", ServerB = "B m1 10/16 127.0.0.1:27902", ServerC = "c m2 1/4 127.0.0.1:27903";
 
